@@ -71,6 +71,7 @@ namespace PRIDENO.Log.SQLite
         public static void CheckLogDbFile(string fileFullName)
         {
             _sqliteCon = new SQLiteConnection("Data Source=" + fileFullName + ";Version=3;");
+            _dbOpened = false;
             if (!File.Exists(fileFullName))
             {
                 SQLiteConnection.CreateFile(fileFullName);
