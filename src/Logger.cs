@@ -37,7 +37,15 @@ namespace PRIDENO.Log
                 {
                     if (_logsOutput.TryDequeue(out LogInfo rs))
                     {
-                        Logging?.Invoke(rs);
+                        try
+                        {
+                            Logging?.Invoke(rs);
+                        }
+                        catch (Exception e)
+                        {
+                            // A failing subscriber is shown like a failure in Log and does not end the loop.
+                            MessageBox.Show(e.ToString());
+                        }
                     }
                     else
                     {

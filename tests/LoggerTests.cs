@@ -43,6 +43,16 @@ namespace PRIDENO.Log.Tests
             return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
         }
 
+        private static object ClientLogTableCount(string path)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + path + ";Version=3;"))
+            {
+                connection.Open();
+                var command = new SQLiteCommand("select count(*) from sqlite_master where type = 'table' and name = 'clientLog'", connection);
+                return command.ExecuteScalar();
+            }
+        }
+
         [Fact]
         public void EnsureCreateLogDb_CreatesFileAndTable()
         {
@@ -51,12 +61,7 @@ namespace PRIDENO.Log.Tests
             _logger.EnsureCreateLogDb(path);
 
             Assert.True(File.Exists(path));
-            using (var connection = new SQLiteConnection("Data Source=" + path + ";Version=3;"))
-            {
-                connection.Open();
-                var command = new SQLiteCommand("select count(*) from sqlite_master where type = 'table' and name = 'clientLog'", connection);
-                Assert.Equal(1L, command.ExecuteScalar());
-            }
+            Assert.Equal(1L, ClientLogTableCount(path));
         }
 
         [Fact]
@@ -64,8 +69,17 @@ namespace PRIDENO.Log.Tests
         {
             string text = Guid.NewGuid().ToString();
 
+            // A subscriber that throws on the first entry must not stop the loop for the next one.
+            Action<LogInfo> throwing = null;
+            throwing = entry =>
+            {
+                _logger.Logging -= throwing;
+                throw new InvalidOperationException(entry.Message);
+            };
+
             var entries = Received(text, 2, () =>
             {
+                _logger.Logging += throwing;
                 _logger.Warn(text, new LogDiagnoseInfo("Window", "Load", 42));
                 _logger.Debug(text);
             });
@@ -135,6 +149,10 @@ namespace PRIDENO.Log.Tests
             Assert.Empty(result);
             Assert.Equal(LogLevel.Fatal, Assert.Single(entries).Level);
             Assert.StartsWith("日志查询异常:", entries[0].Message);
+
+            // The failed query left the connection open; creating the store still makes the table.
+            _logger.EnsureCreateLogDb(path);
+            Assert.Equal(1L, ClientLogTableCount(path));
         }
 
         [Fact]

@@ -62,14 +62,16 @@ namespace PRIDENO.Log.SQLite
         
         public static void SetSqliteCon(string filePath)
         {
-            // Replaces the connection without closing the old one, and resets _dbOpened so the
-            // next ExcuteSQL opens the new file.
+            // Closes the old connection before replacing it, and resets _dbOpened so the next
+            // ExcuteSQL opens the new file.
+            Close();
             _sqliteCon= new SQLiteConnection("Data Source=" + filePath + ";Version=3;");
             _dbOpened = false;
         }
 
         public static void CheckLogDbFile(string fileFullName)
         {
+            Close();
             _sqliteCon = new SQLiteConnection("Data Source=" + fileFullName + ";Version=3;");
             _dbOpened = false;
             if (!File.Exists(fileFullName))
@@ -77,9 +79,9 @@ namespace PRIDENO.Log.SQLite
                 SQLiteConnection.CreateFile(fileFullName);
             }
 
-            // Not awaited, so Close can run while the open-and-execute is still pending. The table
-            // name must match ClientLogTableName.
-            ExcuteSQL("CREATE TABLE if not exists 'clientLog' ('Id' integer PRIMARY KEY AUTOINCREMENT,'LogTime' datetime DEFAULT(datetime('now', 'localtime')),'Message' TEXT,'Level' text,'Module' TEXT,'Class' TEXT,'Method' TEXT,'LineNumber' TEXT,'StackTrace' TEXT,'Topic' TEXT,'Writer' integer)");
+            // Waited for, so a failure reaches the caller before Close. The table name must match
+            // ClientLogTableName.
+            ExcuteSQL("CREATE TABLE if not exists 'clientLog' ('Id' integer PRIMARY KEY AUTOINCREMENT,'LogTime' datetime DEFAULT(datetime('now', 'localtime')),'Message' TEXT,'Level' text,'Module' TEXT,'Class' TEXT,'Method' TEXT,'LineNumber' TEXT,'StackTrace' TEXT,'Topic' TEXT,'Writer' integer)").Wait();
             Close();
         }
     }
