@@ -73,7 +73,6 @@ namespace PRIDENO.Log.SQLite
         {
             Close();
             _sqliteCon = new SQLiteConnection("Data Source=" + fileFullName + ";Version=3;");
-            _dbOpened = false;
             if (!File.Exists(fileFullName))
             {
                 SQLiteConnection.CreateFile(fileFullName);
