@@ -2,7 +2,6 @@ using System;
 using System.Data.SQLite;
 using System.IO;
 using System.Threading.Tasks;
-using PRIDENO.Log.SQLite;
 
 namespace PRIDENO.Log.SQLite
 {
