@@ -62,7 +62,7 @@ namespace PRIDENO.Log
         /// <summary>
         /// 万一很多相同的异常扔出来 导致应用卡顿 卡死
         /// </summary>
-        private List<Tuple<string, int, DateTime>> _hightFrequencyCache = new List<Tuple<string, int, DateTime>>();
+        private List<Tuple<string, int, DateTime>> _highFrequencyCache = new List<Tuple<string, int, DateTime>>();
 
         public void Info(string msg, LogDiagnoseInfo? diagnoseInfo = null)
         {
@@ -271,23 +271,23 @@ namespace PRIDENO.Log
         {
             try
             {
-                lock (_hightFrequencyCache)
+                lock (_highFrequencyCache)
                 {
                     // The cache is in time order, so this finds the first entry younger than 10 s.
                     // Everything before it is dropped, and if none is younger, all are cleared.
-                    int removeCount = _hightFrequencyCache.FindIndex(item => item.Item3 > DateTime.Now.AddSeconds(-10));
+                    int removeCount = _highFrequencyCache.FindIndex(item => item.Item3 > DateTime.Now.AddSeconds(-10));
                     if (removeCount != -1)
                     {
-                        _hightFrequencyCache.RemoveRange(0, removeCount);
+                        _highFrequencyCache.RemoveRange(0, removeCount);
                     }
                     else
                     {
-                        _hightFrequencyCache.Clear();
+                        _highFrequencyCache.Clear();
                     }
 
                     // The length is compared first as a cheap filter before the full string
                     // comparison.
-                    if (_hightFrequencyCache.Any(item => item.Item2 == msg.Length && item.Item1 == msg))
+                    if (_highFrequencyCache.Any(item => item.Item2 == msg.Length && item.Item1 == msg))
                     {
                         return;
                     }
@@ -304,7 +304,7 @@ namespace PRIDENO.Log
 
                     // Added only after Log succeeds, so a failed write does not suppress the next
                     // attempt.
-                    _hightFrequencyCache.Add(new Tuple<string, int, DateTime>(msg, msg.Length, log.LogTime));
+                    _highFrequencyCache.Add(new Tuple<string, int, DateTime>(msg, msg.Length, log.LogTime));
                 }
             }
             catch (Exception e)
