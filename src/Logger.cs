@@ -222,7 +222,7 @@ namespace PRIDENO.Log
 
             try
             {
-                SQLiteDataReader data = await Helper.ExcuteSQL(sql, parameters.ToArray());
+                SQLiteDataReader data = await Helper.ExecuteSQL(sql, parameters.ToArray());
                 while (data.Read())
                 {
                     listRs.Add(new LogInfo
@@ -253,7 +253,7 @@ namespace PRIDENO.Log
 
         public async Task CleanDbTable()
         {
-            await Helper.ExcuteSQL($"delete from {ClientLogTableName}");
+            await Helper.ExecuteSQL($"delete from {ClientLogTableName}");
             Helper.Close();
         }
 

@@ -36,7 +36,7 @@ namespace PRIDENO.Log.SQLite
             _dbOpened = false;
         }
 
-        public static async Task<SQLiteDataReader> ExcuteSQL(string sql, params SQLiteParameter[] parameters)
+        public static async Task<SQLiteDataReader> ExecuteSQL(string sql, params SQLiteParameter[] parameters)
         {
             if (!_dbOpened)
             {
@@ -62,7 +62,7 @@ namespace PRIDENO.Log.SQLite
         public static void SetSqliteCon(string filePath)
         {
             // Closes the old connection before replacing it, and resets _dbOpened so the next
-            // ExcuteSQL opens the new file.
+            // ExecuteSQL opens the new file.
             Close();
             _sqliteCon= new SQLiteConnection("Data Source=" + filePath + ";Version=3;");
             _dbOpened = false;
@@ -79,7 +79,7 @@ namespace PRIDENO.Log.SQLite
 
             // Waited for, so a failure reaches the caller before Close. The table name must match
             // ClientLogTableName.
-            ExcuteSQL("CREATE TABLE if not exists 'clientLog' ('Id' integer PRIMARY KEY AUTOINCREMENT,'LogTime' datetime DEFAULT(datetime('now', 'localtime')),'Message' TEXT,'Level' text,'Module' TEXT,'Class' TEXT,'Method' TEXT,'LineNumber' TEXT,'StackTrace' TEXT,'Topic' TEXT,'Writer' integer)").Wait();
+            ExecuteSQL("CREATE TABLE if not exists 'clientLog' ('Id' integer PRIMARY KEY AUTOINCREMENT,'LogTime' datetime DEFAULT(datetime('now', 'localtime')),'Message' TEXT,'Level' text,'Module' TEXT,'Class' TEXT,'Method' TEXT,'LineNumber' TEXT,'StackTrace' TEXT,'Topic' TEXT,'Writer' integer)").Wait();
             Close();
         }
     }
