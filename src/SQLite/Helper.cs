@@ -61,11 +61,10 @@ namespace PRIDENO.Log.SQLite
         
         public static void SetSqliteCon(string filePath)
         {
-            // Closes the old connection before replacing it, and resets _dbOpened so the next
+            // Closes the old connection before replacing it, which resets _dbOpened so the next
             // ExecuteSQL opens the new file.
             Close();
             _sqliteCon= new SQLiteConnection("Data Source=" + filePath + ";Version=3;");
-            _dbOpened = false;
         }
 
         public static void CheckLogDbFile(string fileFullName)
